@@ -35,13 +35,13 @@ namespace WinAPISpace
         public const int DTS_UPDOWN = 0x0001;
         public const int DTS_TIMEFORMAT = 0x0009;
 
-        [DllImport("coredll.dll")]
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
         public static extern int FormatMessage(int flags, IntPtr source, int messageId, int languageId,
            StringBuilder buffer, int size, IntPtr arguments);
 
 
         //Create a process and its primary thread.  The new process runs in the security context of the calling process.
-        [DllImport("coredll.dll")]
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
         public static extern int CreateProcess(
             string imageName, //for windows 32, ANSI character set is supported in the name of the module to be executed
             string cmdLine,
@@ -63,13 +63,13 @@ namespace WinAPISpace
         /// len counts characters including the terminator, so the buffer must hold at least len
         /// chars.
         /// </summary>
-        [DllImport("coredll.dll")]
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
         public static extern int GetWindowText(IntPtr handle, char[] c, int len);
 
-        [DllImport("coredll.dll")]
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
         public static extern int GetClassName(IntPtr handle, char[] c, int len);// 获取类名
 
-        [DllImport("coredll")]
+        [DllImport("coredll", CharSet = CharSet.Unicode)]
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         [DllImport("coredll")]
@@ -83,7 +83,7 @@ namespace WinAPISpace
         [DllImport("Commctrl.dll")]
         public static extern bool InitCommonControlsEx(byte[] udt);
 
-        [DllImport("coredll.dll")]
+        [DllImport("coredll.dll", CharSet = CharSet.Unicode)]
         public static extern IntPtr CreateWindowEx(
            uint dwExStyle,
            string lpClassName,
@@ -102,7 +102,7 @@ namespace WinAPISpace
         [DllImport("coredll.dll")]
         public static extern int DestroyWindow(IntPtr hwnd);
 
-        [DllImport("coredll.dll", EntryPoint = "SendMessage")]
+        [DllImport("coredll.dll", EntryPoint = "SendMessage", CharSet = CharSet.Unicode)]
         public static extern int SendMessageStr(IntPtr _WindowHandler, int _WM_USER, int _data, string s);
 
         [DllImport("coredll.dll", EntryPoint = "SendMessage")]
@@ -172,6 +172,7 @@ namespace WinAPISpace
         public int dwSize;
         public int dwICC;
     }
+    [StructLayout(LayoutKind.Sequential)]
     public class SystemTime
     {
 
