@@ -120,7 +120,8 @@ namespace Pocket_SharpMT.Tests
                 Application.DoEvents();
                 IntPtr h = WinAPI.getDateTimePicker("Title Form", true);
                 Assert.NotEqual(IntPtr.Zero, h);
-                Assert.Equal(DateTime.Now.ToString("M/d/yyyy"), Shown(h));
+                DateTime now = DateTime.Now;
+                Assert.Equal(String.Format("{0}/{1}/{2}", now.Month, now.Day, now.Year), Shown(h));
             }
         }
 
