@@ -55,6 +55,15 @@ namespace Pocket_SharpMT.Tests
                 Assert.Equal(new int[] { 2024, 3, 7, 9, 5, 0 }, new int[] { dtp.Year, dtp.Month, dtp.Day, dtp.Hour, dtp.Minute, dtp.Second });
                 Assert.Equal("03 07 09 05 00", String.Join(" ", dtp.strMonth, dtp.strDay, dtp.strHour, dtp.strMinute, dtp.strSecond));
                 Assert.Equal("2024-03-07 09:05:00.000", dtp.Date);
+
+                // A second parent keeps the one native picker and its value.
+                IntPtr h = Handle(dtp);
+                Panel other = new Panel();
+                form.Controls.Add(other);
+                other.Controls.Add(dtp);
+                Application.DoEvents();
+                Assert.Equal(h, Handle(dtp));
+                Assert.Equal("2024-03-07 09:05:00.000", dtp.Date);
             }
         }
 

@@ -243,8 +243,7 @@ namespace Pocket_SharpMT
         // >>>>>>>>>>>>>>>>>>>>>>>>
         private void DTPicker_ParentChanged(object sender, EventArgs e)//先继承属性
         {//parentchanged事件触发时主机DataTimeOfDay还没创建，不知道为什么,导致不能马上找到DT时钟
-            // This runs every time the parent changes, so each call walks the form again and may
-            // create another native picker.
+            // This runs every time the parent changes; once a native picker exists it is kept.
             loadDTPicker();
         }
 
@@ -307,7 +306,8 @@ namespace Pocket_SharpMT
             // If no window has that title, h1 is IntPtr.Zero and the walk starts from GetWindow on
             // a null handle.
             IntPtr h1 = WinAPI.FindWindow(null, _parentForm);
-            creeper(WinAPI.GetWindow(h1, GW_CHILD));
+            if (hDTPicker == IntPtr.Zero)
+                creeper(WinAPI.GetWindow(h1, GW_CHILD));
             // The format is applied only after the search; if nothing was found, it is sent to the
             // zero handle.
             WinAPI.SendMessageStr(hDTPicker, WinAPI.DTM_SETFORMAT, 0, m_strFormat);
