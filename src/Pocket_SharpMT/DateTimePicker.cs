@@ -186,7 +186,7 @@ namespace Pocket_SharpMT
                 WinAPI.SendMessageSystemTime(hDTPicker, WinAPI.DTM_GETSYSTEMTIME, 0, syt);
                 // Milliseconds come from the picker query as well, so the text always carries a
                 // ".mmm" part, e.g. "2024-03-07 09:05:00.000".
-                return syt.ToDBString(); ;
+                return syt.ToDBString();
             }
         }
 
@@ -352,14 +352,14 @@ namespace Pocket_SharpMT
                 // parented to the matched panel.
                 if (m_bShowDropDown)
                 {
-                    hDateTimepicker = WinAPI.CreateWindowEx(0, "SysDateTimePick32", "", 0x50800000,
+                    hDateTimepicker = WinAPI.CreateWindowEx(0, "SysDateTimePick32", "", WinAPI.WS_CHILD | WinAPI.WS_VISIBLE | WinAPI.WS_BORDER,
                                                    0, 0, m_nWidth, m_nHeight, hwnd, 0, 0, null);
                 }
                 else //use the up-down box instead of the drop down
                 {
                     // The up-down variant ORs the time-format and up-down style bits into the same
                     // base style.
-                    hDateTimepicker = WinAPI.CreateWindowEx(0, "SysDateTimePick32", "", 0x50800000 | WinAPI.DTS_TIMEFORMAT | WinAPI.DTS_UPDOWN,
+                    hDateTimepicker = WinAPI.CreateWindowEx(0, "SysDateTimePick32", "", WinAPI.WS_CHILD | WinAPI.WS_VISIBLE | WinAPI.WS_BORDER | WinAPI.DTS_TIMEFORMAT | WinAPI.DTS_UPDOWN,
                                                    0, 0, m_nWidth, m_nHeight, hwnd, 0, 0, null);                    
                 }
                 //创建
