@@ -253,7 +253,7 @@ namespace Pocket_SharpMT
         /// </summary>
         private void creeper(IntPtr h)
         {
-            IntPtr p, c;
+            IntPtr c;
             do
             {
                 if (isDTPicker(h))
@@ -277,9 +277,8 @@ namespace Pocket_SharpMT
                     creeper(c);
                 }
 
-                p = WinAPI.GetWindow(h, GW_HWNDNEXT);
-                h = p;
-            } while (p != IntPtr.Zero);
+                h = WinAPI.GetWindow(h, GW_HWNDNEXT);
+            } while (h != IntPtr.Zero);
         }
 
         private Boolean isDTPicker(IntPtr h)//hwnd : window handle.
