@@ -256,7 +256,7 @@ namespace Pocket_SharpMT
             IntPtr c;
             do
             {
-                if (isDTPicker(h))
+                if (isDTPickerPanel(h))
                 {
                     hDTPicker = getDateTimePicker(h);
                     return;
@@ -266,7 +266,7 @@ namespace Pocket_SharpMT
 
                 if (c != IntPtr.Zero)
                 {
-                    if (isDTPicker(c))
+                    if (isDTPickerPanel(c))
                     {
                         hDTPicker = getDateTimePicker(c);
                         return;
@@ -281,7 +281,7 @@ namespace Pocket_SharpMT
             } while (h != IntPtr.Zero);
         }
 
-        private Boolean isDTPicker(IntPtr h)//hwnd : window handle.
+        private Boolean isDTPickerPanel(IntPtr h)//hwnd : window handle.
         {
             string _pnlDTPickerName = this.pnlDateTimePicker.Text; /*控件名称*/
 
