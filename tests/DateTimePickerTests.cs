@@ -7,7 +7,7 @@ using Xunit;
 namespace Pocket_SharpMT.Tests
 {
     /// <summary>
-    /// The picker jobs, on real forms under X through the Windows CE stand-in in stubs/wince.
+    /// The picker on real forms under X through the Windows CE stand-in in stubs/wince.
     /// </summary>
     public class DateTimePickerTests
     {
@@ -44,9 +44,9 @@ namespace Pocket_SharpMT.Tests
         [Fact]
         public void PickerInItsPanelHoldsTheValueSet()
         {
-            using (Form form = NewForm("Job Form"))
+            using (Form form = NewForm("Picker Form"))
             {
-                DateTimePicker dtp = Host(form, "Job Form", "yyyy-MM-dd", true);
+                DateTimePicker dtp = Host(form, "Picker Form", "yyyy-MM-dd", true);
                 Assert.NotEqual(IntPtr.Zero, Handle(dtp));
 
                 dtp.Value = new DateTime(2024, 3, 7, 9, 5, 0);
