@@ -340,7 +340,7 @@ namespace Pocket_SharpMT
             // The first four bytes hold the structure size (8) and the next four hold the ICC
             // flags, both little-endian ints.
             b = new Byte[8] {
-                8,0,0,0,    //sizeof(DEMO_INITCOMMONCONTROLSEX);
+                8,0,0,0,    //sizeof(INITCOMMONCONTROLSEX);
                 0,1,0,0,    //如果安装了智能装置sdk时为0x100
             };
             flag = WinAPI.InitCommonControlsEx(b);//初始化

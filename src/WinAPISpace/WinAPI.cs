@@ -119,7 +119,7 @@ namespace WinAPISpace
             Boolean flag;
 
             b = new Byte[8]{
-                8,0,0,0,    //sizeof(DEMO_INITCOMMONCONTROLSEX);
+                8,0,0,0,    //sizeof(INITCOMMONCONTROLSEX);
                 0,1,0,0,    //如果安装了智能装置sdk时为0x100
             };
             flag = WinAPI.InitCommonControlsEx(b);//初始化
@@ -149,7 +149,7 @@ namespace WinAPISpace
             Boolean flag;
 
             b = new Byte[8]{
-                8,0,0,0,    //sizeof(DEMO_INITCOMMONCONTROLSEX);
+                8,0,0,0,    //sizeof(INITCOMMONCONTROLSEX);
                 0,1,0,0,    //如果安装了智能装置sdk时为0x100
             };
             flag = WinAPI.InitCommonControlsEx(b);//初始化
